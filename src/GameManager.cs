@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
+public enum GameState { Black, White, Over }
 /// <summary>
 /// Records one grid's state change so it can be undone; the constructor applies the new state
 /// immediately, so building one already mutates the board.

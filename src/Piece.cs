@@ -1,5 +1,7 @@
 using UnityEngine;
 
+public enum GridState { Null, Black, White }
+
 /// <summary>
 /// A board stone whose first child shows the black model and second child the white model.
 /// </summary>

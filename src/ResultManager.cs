@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
+public enum GameResult { Draw }
+
 /// <summary>
 /// Territory of one colour, kept as separate enclosed regions of non-own-colour grids.
 /// </summary>
@@ -236,7 +238,7 @@ public static class ResultManager {
         foreach (var grid in connected) {
             var neighbors = modelMgr.GetNeighbors(grid);
             foreach (var neighbor in neighbors) {
-                if (neighbor.State == GridState.Empty) {
+                if (neighbor.State == GridState.Null) {
                     emptyGrid.Add(neighbor);
                 }
             }
@@ -304,7 +306,7 @@ public static class ResultManager {
 
         var neighbours = modelMgr.GetNeighbors(startGrid);
         foreach (var chessGrid in neighbours) {
-            if (chessGrid.State == GridState.Empty && emptyGrid.Contains(chessGrid) == false) {
+            if (chessGrid.State == GridState.Null && emptyGrid.Contains(chessGrid) == false) {
                 emptyGrid.Add(chessGrid);
                 continue;
             }
