@@ -98,9 +98,9 @@ public class GameManager : MonoBehaviourPunCallbacks
         ResultManager.CalculateResult(modelMgr, out _, out _, out float bScore, out float wScore);
         bScore -= 3.75f;
         wScore += 3.75f;
-        // Only the player whose turn it is may end the game. The winner is sent as the opponent's
-        // colour, and both scores go to every client.
-        photonView.RPC("GameOver", RpcTarget.All, !localPlayerBlack,true,bScore,wScore);
+        // Only the player whose turn it is may end the game. Black wins with the higher score, and
+        // both scores go to every client.
+        photonView.RPC("GameOver", RpcTarget.All, bScore > wScore,true,bScore,wScore);
     }
     private void OnGiveUp()
     {

@@ -98,8 +98,8 @@ public static class ResultManager {
             }
         }
 
-        // Both this loop and the next read the white alive set; black area contains no white-alive
-        // grid only by what IsSurroundedBy floods.
+        // Living stones inside the other colour's area come off that colour's score: white's off
+        // black's here, black's off white's in the next loop.
         var allBlackDie = new HashSet<ChessGrid>();
         foreach (var chessGrid in whiteDieGrid) {
             if (blackArea.Contains(chessGrid)) {
@@ -108,7 +108,7 @@ public static class ResultManager {
         }
 
         var allWhiteDie = new HashSet<ChessGrid>();
-        foreach (var chessGrid in whiteDieGrid) {
+        foreach (var chessGrid in blackDieGrid) {
             if (whiteArea.Contains(chessGrid)) {
                 allWhiteDie.Add(chessGrid);
             }
@@ -173,9 +173,9 @@ public static class ResultManager {
     /// </summary>
     public static bool IsSurroundedBy(ModelMgr modelMgr, ChessGrid chessGrid, bool black, out HashSet<ChessGrid> connected) {
 
-        // Cap is half of segment squared times 12; reaching it means the region is not enclosed.
-        // With segment 5 the cap is 150.
-        var maxOfFace = (int) (modelMgr.segment * modelMgr.segment * 12 / 2);
+        // Cap is half the cube, segment squared times 6 over 2; reaching it means the region is not
+        // enclosed. With segment 5 the cap is 75.
+        var maxOfFace = (int) (modelMgr.segment * modelMgr.segment * 6 / 2);
         
         var stack = new Stack<ChessGrid>();
         var connectedGrid = new HashSet<ChessGrid>();
