@@ -59,7 +59,7 @@ namespace UnityEngine
         {
             if (!active) yield break;
             yield return this;
-            foreach (var child in transform.children.ToList())
+            foreach (var child in transform.children)
                 foreach (var o in child.gameObject.Active())
                     yield return o;
         }
