@@ -84,6 +84,5 @@ namespace UnityEngine
     {
         public Transform transform;
         public Vector3 point;
-        public float distance;
     }
 }

@@ -37,7 +37,6 @@ namespace UnityEngine
             transform = AddComponent<Transform>();
         }
 
-        public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) => active = value;
 
@@ -163,7 +162,6 @@ namespace UnityEngine
 
     public class BoxCollider : Component
     {
-        public Vector3 center;
         public Vector3 size = new Vector3(1, 1, 1);
     }
 
@@ -177,7 +175,7 @@ namespace UnityEngine
             foreach (var box in Engine.Current.All<BoxCollider>())
             {
                 Quaternion inverse = Quaternion.Inverse(box.transform.rotation);
-                Vector3 o = inverse * (ray.origin - box.transform.position) - box.center;
+                Vector3 o = inverse * (ray.origin - box.transform.position);
                 Vector3 d = inverse * ray.direction;
                 float near = 0, far = float.MaxValue;
                 float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, half = { box.size.x / 2, box.size.y / 2, box.size.z / 2 };
@@ -195,7 +193,7 @@ namespace UnityEngine
                 if (near <= far && near < best)
                 {
                     best = near;
-                    hit = new RaycastHit { transform = box.transform, point = ray.origin + ray.direction * near, distance = near };
+                    hit = new RaycastHit { transform = box.transform, point = ray.origin + ray.direction * near };
                 }
             }
             return hit.transform != null;
