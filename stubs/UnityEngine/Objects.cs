@@ -83,7 +83,7 @@ namespace UnityEngine
         public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
         public bool CompareTag(string tag) => gameObject.tag == tag;
 
-        internal virtual Component CopyTo(GameObject owner)
+        internal Component CopyTo(GameObject owner)
         {
             var c = (Component)MemberwiseClone();
             c.gameObject = owner;
@@ -94,13 +94,6 @@ namespace UnityEngine
     public class MonoBehaviour : Component
     {
         internal bool started;
-
-        internal override Component CopyTo(GameObject owner)
-        {
-            var c = (MonoBehaviour)base.CopyTo(owner);
-            c.started = false;
-            return c;
-        }
     }
 
     public class Transform : Component
