@@ -42,8 +42,7 @@ namespace UnityEngine
         public void Load(int index)
         {
             Current = this;
-            foreach (var b in All<MonoBehaviour>().ToList())
-                Call(b, "OnDisable");
+            DisableAll();
             pendingScene = null;
             coroutines.Clear();
             roots = buildScene(index);
@@ -51,6 +50,12 @@ namespace UnityEngine
             loadFrame = frame;
             foreach (var root in roots)
                 Wake(root);
+        }
+
+        void DisableAll()
+        {
+            foreach (var b in All<MonoBehaviour>().ToList())
+                Call(b, "OnDisable");
         }
 
         internal void Wake(GameObject o)
@@ -87,8 +92,7 @@ namespace UnityEngine
             mouseDown = false;
             if (quitRequested)
             {
-                foreach (var b in All<MonoBehaviour>().ToList())
-                    Call(b, "OnDisable");
+                DisableAll();
                 HasQuit = true;
                 Quitting?.Invoke();
             }
