@@ -86,10 +86,16 @@ public class Host
                 Find<InputField>(engine, target)?.text = string.Join(" ", words.Skip(3));
                 break;
             case "press":
-                Find<Button>(engine, target)?.onClick.Invoke();
+                var button = Find<Button>(engine, target);
+                PointAt(engine, button);
+                Run(Engine.FrameTime);
+                Engine.Current = engine;
+                if (!engine.HasQuit)
+                    button?.onClick.Invoke();
                 break;
             case "hold":
                 var trigger = Find<EventTrigger>(engine, target);
+                PointAt(engine, trigger);
                 Trigger(trigger, EventTriggerType.PointerDown);
                 Run(float.Parse(words[3]));
                 Engine.Current = engine;
@@ -121,6 +127,14 @@ public class Host
         if (found == null)
             Console.Error.WriteLine(engine.Name + ": no " + name + " on the screen");
         return found;
+    }
+
+    // The mouse goes down on the button, as a user's does; a button fires on release.
+    static void PointAt(Engine engine, UIBehaviour ui)
+    {
+        if (ui == null) return;
+        engine.mousePosition = ui.screenRect.center;
+        engine.mouseDown = true;
     }
 
     static void Trigger(EventTrigger trigger, EventTriggerType type)
@@ -187,11 +201,21 @@ public class Host
         else
         {
             var ui = Add<GameUI>("GameUI");
+            Add<EventSystem>("EventSystem");
+            // The screen is 1280 by 720 and the cube takes about 140 pixels at its centre. The
+            // rotate arrows lie on the cube's edges, left, bottom, right and top; the other four
+            // buttons stand in a row at the bottom.
             ui.btn_rotate = Enumerable.Range(0, 4).Select(i => Add<EventTrigger>("btn_rotate" + i)).ToArray();
+            var arrows = new[] { new Vector2(-55, 0), new Vector2(0, -55), new Vector2(55, 0), new Vector2(0, 55) };
+            for (int i = 0; i < 4; i++)
+                ui.btn_rotate[i].screenRect = new Rect(630 + arrows[i].x, 350 + arrows[i].y, 20, 20);
             ui.btn_giveUp = Add<Button>("btn_giveUp");
             ui.btn_lose = Add<Button>("btn_lose");
             ui.btn_calculate = Add<Button>("btn_calculate");
             ui.btn_gameOver = Add<Button>("btn_gameOver");
+            var row = new[] { ui.btn_giveUp, ui.btn_lose, ui.btn_calculate, ui.btn_gameOver };
+            for (int i = 0; i < 4; i++)
+                row[i].screenRect = new Rect(240 + i * 200, 40, 160, 60);
             ui.txt_myChess = Add<Text>("txt_myChess");
             ui.txt_name = Add<Text>("txt_name");
             ui.txt_current = Add<Text>("txt_current");

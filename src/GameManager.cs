@@ -278,6 +278,7 @@ public class GameManager : MonoBehaviourPunCallbacks
         }
         if(Input.GetMouseButtonDown(0))
         {
+            if (EventSystem.current.IsPointerOverGameObject(0)) return;
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             if(Physics.Raycast(ray, out RaycastHit hit))
             {

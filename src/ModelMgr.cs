@@ -368,7 +368,7 @@ public class ModelMgr : MonoBehaviourPun
     public static bool LineLineIntersection(out Vector3 intersection, Vector3 p1, Vector3 v1, Vector3 p2, Vector3 v2)
     {
         intersection = Vector3.zero;
-        if (Vector3.Dot(v1, v2) == 1) return false;
+        if (Vector3.Cross(v1, v2).sqrMagnitude == 0) return false;
         Vector3 delat = p2 - p1;
         Vector3 translateV1Normal = Vector3.Cross(v1, v2);
         Vector3 translateV2Normal = Vector3.Cross(delat, v2);

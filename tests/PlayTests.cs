@@ -63,7 +63,10 @@ public class PlayTests
         session.Do("B hold btn_rotate0 6", "A click 2 2 2", "B click 2 2 4");
         Assert.Equal('X', session.Stone("A", 0, 3, 2));
         Assert.Equal('O', session.Stone("A", 0, 3, 4));
-        session.Do("A hold btn_rotate0 6", "A click 2 1 1");
+        // The arrow lies over the cube: holding it places no stone.
+        session.Do("A hold btn_rotate0 6");
+        Assert.Equal("黑子", session.Text("A", "txt_current"));
+        session.Do("A click 2 1 1");
         Assert.Equal('X', session.Stone("B", 2, 1, 1));
     }
 

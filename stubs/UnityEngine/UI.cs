@@ -1,7 +1,9 @@
-// Stand-in for the Unity engine's UI: events, buttons, texts, input fields and event triggers.
+// Stand-in for the Unity engine's UI: events, buttons, texts, input fields, event triggers and the
+// event system, which tells whether the mouse is over a button.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events
 {
@@ -41,7 +43,7 @@ namespace UnityEngine.UI
         public string text = "";
     }
 
-    public class Button : Component
+    public class Button : UIBehaviour
     {
         public UnityEvent onClick = new UnityEvent();
     }
@@ -51,9 +53,15 @@ namespace UnityEngine.EventSystems
 {
     public class BaseEventData { }
 
+    // A UI object that takes the pointer; screenRect is the part of the screen that it covers.
+    public class UIBehaviour : Component
+    {
+        public Rect screenRect;
+    }
+
     public enum EventTriggerType { PointerDown, PointerUp }
 
-    public class EventTrigger : Component
+    public class EventTrigger : UIBehaviour
     {
         public class TriggerEvent : UnityEvent<BaseEventData> { }
 
@@ -69,6 +77,7 @@ namespace UnityEngine.EventSystems
     public class EventSystem : Component
     {
         public static EventSystem current => Engine.Current.All<EventSystem>().FirstOrDefault();
-        public bool IsPointerOverGameObject(int pointerId) => false;
+        public bool IsPointerOverGameObject(int pointerId) =>
+            Engine.Current.All<UIBehaviour>().Any(u => u.screenRect.Contains(Input.mousePosition));
     }
 }
