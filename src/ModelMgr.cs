@@ -73,8 +73,8 @@ public class ModelMgr : MonoBehaviourPun
         else
         {
             //找到相邻的面
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[3], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.y));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[3], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.y));
         }
         //右
         if (coord.x < segment - 1)
@@ -85,8 +85,8 @@ public class ModelMgr : MonoBehaviourPun
         }
         else
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[1], startFace.verts[2], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.y));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[1], startFace.verts[2], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.y));
         }
         //下
         if (coord.y > 0)
@@ -98,8 +98,8 @@ public class ModelMgr : MonoBehaviourPun
         else
         {
             //找到其他面
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[1], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.x));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[1], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.x));
         }
         //上 
         if (coord.y < segment - 1)
@@ -110,8 +110,8 @@ public class ModelMgr : MonoBehaviourPun
         }
         else
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[3], startFace.verts[2], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.x));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[3], startFace.verts[2], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.x));
         }
         return res;
     }
@@ -130,15 +130,15 @@ public class ModelMgr : MonoBehaviourPun
         }
         else if (coord.x == 0 && coord.y > 0)
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[3], out int a, out int b);
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[3], out int a, out int b);
             // On the left edge the diagonal falls on the face beyond that edge, one row lower: for
             // coord (0, 3) it is edge index 2 there.
-            res.Add(ong.GetEdgeGrid(a, b, coord.y - 1));
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.y - 1));
         }
         else if (coord.x > 0 && coord.y == 0)
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[1], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.x - 1));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[1], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.x - 1));
         }
         //如果为顶点处
         else if (coord.x == 0 && coord.y == 0)
@@ -149,13 +149,13 @@ public class ModelMgr : MonoBehaviourPun
             // than four cells.
             if (faces.Where(v => v.verts.Contains(commonPoint)).ToArray().Length == 4)
             {
-                Face ong = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[3], out int q, out int r);
+                Face otherFace = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[3], out int q, out int r);
                 // The diagonal cell at a corner lies on neither face that shares an edge with the
                 // start. Step across the left edge first, then cross that face's edge from vertex
                 // q to the vertex opposite r, reaching the face in the diagonal position.
-                int opPointId = ong.GetOppositeVertID(r);
+                int opPointId = otherFace.GetOppositeVertID(r);
                 //下-这才是原先与左下对应的面
-                Face under = GetFaceWithEdge(ong, ong.verts[q], ong.verts[opPointId], out int a, out int b);
+                Face under = GetFaceWithEdge(otherFace, otherFace.verts[q], otherFace.verts[opPointId], out int a, out int b);
                 // Index 0 along the edge takes the cell closest to the shared corner.
                 res.Add(under.GetEdgeGrid(a, b, 0));
             }
@@ -170,25 +170,25 @@ public class ModelMgr : MonoBehaviourPun
         }
         else if (coord.x == segment - 1 && coord.y > 0)
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[1], startFace.verts[2], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.y - 1));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[1], startFace.verts[2], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.y - 1));
         }
         else if (coord.x < segment - 1 && coord.y == 0)
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[1], out int a, out int b);
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[1], out int a, out int b);
             // The x + 1 index along the bottom edge only works while x < segment - 1; the else-if
             // order ensures that.
-            res.Add(ong.GetEdgeGrid(a, b, coord.x + 1));
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.x + 1));
         }
         else if (coord.x == segment - 1 && coord.y == 0)
         {
             Transform commonPoint = startFace.verts[1];
             if (faces.Where(v => v.verts.Contains(commonPoint)).ToArray().Length == 4)
             {
-                Face ong = GetFaceWithEdge(startFace, startFace.verts[1], startFace.verts[2], out int q, out int r);
-                int opPointId = ong.GetOppositeVertID(r);
+                Face otherFace = GetFaceWithEdge(startFace, startFace.verts[1], startFace.verts[2], out int q, out int r);
+                int opPointId = otherFace.GetOppositeVertID(r);
                 //下
-                Face under = GetFaceWithEdge(ong, ong.verts[q], ong.verts[opPointId], out int a, out int b);
+                Face under = GetFaceWithEdge(otherFace, otherFace.verts[q], otherFace.verts[opPointId], out int a, out int b);
                 res.Add(under.GetEdgeGrid(a, b, 0));
             }
         }
@@ -202,22 +202,22 @@ public class ModelMgr : MonoBehaviourPun
         }
         else if (coord.x == 0 && coord.y < segment - 1)
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[3], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.y + 1));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[0], startFace.verts[3], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.y + 1));
         }
         else if (coord.x > 0 && coord.y == segment - 1)
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[3], startFace.verts[2], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.x - 1));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[3], startFace.verts[2], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.x - 1));
         }
         else if (coord.x == 0 && coord.y == segment - 1)
         {
             Transform commonPoint = startFace.verts[3];
             if (faces.Where(v => v.verts.Contains(commonPoint)).ToArray().Length == 4)
             {
-                Face ong = GetFaceWithEdge(startFace, startFace.verts[3], startFace.verts[0], out int q, out int r);
-                int opPointId = ong.GetOppositeVertID(r);
-                Face under = GetFaceWithEdge(ong, ong.verts[q], ong.verts[opPointId], out int a, out int b);
+                Face otherFace = GetFaceWithEdge(startFace, startFace.verts[3], startFace.verts[0], out int q, out int r);
+                int opPointId = otherFace.GetOppositeVertID(r);
+                Face under = GetFaceWithEdge(otherFace, otherFace.verts[q], otherFace.verts[opPointId], out int a, out int b);
                 res.Add(under.GetEdgeGrid(a, b, 0));
             }
         }
@@ -231,22 +231,22 @@ public class ModelMgr : MonoBehaviourPun
         }
         else if (coord.x == segment - 1 && coord.y < segment - 1)
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[1], startFace.verts[2], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.y + 1));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[1], startFace.verts[2], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.y + 1));
         }
         else if (coord.x < segment - 1 && coord.y == segment - 1)
         {
-            Face ong = GetFaceWithEdge(startFace, startFace.verts[3], startFace.verts[2], out int a, out int b);
-            res.Add(ong.GetEdgeGrid(a, b, coord.x + 1));
+            Face otherFace = GetFaceWithEdge(startFace, startFace.verts[3], startFace.verts[2], out int a, out int b);
+            res.Add(otherFace.GetEdgeGrid(a, b, coord.x + 1));
         }
         else if (coord.x == segment - 1 && coord.y == segment - 1)
         {
             Transform commonPoint = startFace.verts[2];
             if (faces.Where(v => v.verts.Contains(commonPoint)).ToArray().Length == 4)
             {
-                Face ong = GetFaceWithEdge(startFace, startFace.verts[2], startFace.verts[1], out int q, out int r);
-                int opPointId = ong.GetOppositeVertID(r);
-                Face under = GetFaceWithEdge(ong, ong.verts[q], ong.verts[opPointId], out int a, out int b);
+                Face otherFace = GetFaceWithEdge(startFace, startFace.verts[2], startFace.verts[1], out int q, out int r);
+                int opPointId = otherFace.GetOppositeVertID(r);
+                Face under = GetFaceWithEdge(otherFace, otherFace.verts[q], otherFace.verts[opPointId], out int a, out int b);
                 res.Add(under.GetEdgeGrid(a, b, 0));
             }
         }
@@ -254,12 +254,12 @@ public class ModelMgr : MonoBehaviourPun
     }
     public List<ChessGrid> GetBiasNeighbours(ChessGrid chessGrid)
     {
-        // Searches for the face other than `excluded` that lists p1 immediately followed by p2,
-        // and reports where the pair sits in its vertex array. Neighbouring faces normally run a
-        // shared edge in opposite directions, so this forward match finds the other face.
         return GetBiasNeighbours(chessGrid.parentFace, chessGrid.coord);
     }
     //获取指定点给定面的，另一个相邻面 
+    // Searches for the face other than `excluded` that lists p1 immediately followed by p2,
+    // and reports where the pair sits in its vertex array. Neighbouring faces normally run a
+    // shared edge in opposite directions, so this forward match finds the other face.
     Face GetFaceWithEdge(Face excluded, Transform p1, Transform p2, out int vertp1, out int vertp2)
     {
         vertp1 = vertp2 = 0;
@@ -349,7 +349,7 @@ public class ModelMgr : MonoBehaviourPun
     public ChessGrid GetGridPos(Vector3 hitPos)
     {
         float minDis = float.MaxValue;
-        ChessGrid resCord = null;
+        ChessGrid nearestGrid = null;
         for (int i = 0; i < faces.Length; i++)
         {
             foreach (var item in faces[i].grids)
@@ -358,23 +358,23 @@ public class ModelMgr : MonoBehaviourPun
                 if (dis < minDis)
                 {
                     minDis = dis;
-                    resCord = item.Value;
+                    nearestGrid = item.Value;
                 }
             }
         }
-        return resCord;
+        return nearestGrid;
     }
     //两直线交点计算 
     public static bool LineLineIntersection(out Vector3 intersection, Vector3 p1, Vector3 v1, Vector3 p2, Vector3 v2)
     {
         intersection = Vector3.zero;
         if (Vector3.Cross(v1, v2).sqrMagnitude == 0) return false;
-        Vector3 delat = p2 - p1;
+        Vector3 delta = p2 - p1;
         Vector3 translateV1Normal = Vector3.Cross(v1, v2);
-        Vector3 translateV2Normal = Vector3.Cross(delat, v2);
+        Vector3 translateV2Normal = Vector3.Cross(delta, v2);
         // Distance along the common normal; the lines count as meeting only when this is within
         // ±0.01, so the tolerance depends on scene scale.
-        float dis = Vector3.Dot(delat, translateV1Normal);
+        float dis = Vector3.Dot(delta, translateV1Normal);
         if (dis < 0.01f && dis > -0.01f)
         {
             // t = ((Δ × v2) · (v1 × v2)) / |v1 × v2|², which gives the point on the first line
