@@ -13,8 +13,8 @@ public class ChessArea {
     public List<HashSet<ChessGrid>> allAreas;
 
     public bool Contains(ChessGrid g) {
-        foreach (var shGrid in allAreas) {
-            if (shGrid.Contains(g)) {
+        foreach (var area in allAreas) {
+            if (area.Contains(g)) {
                 return true;
             }
         }
@@ -26,8 +26,8 @@ public class ChessArea {
     /// </summary>
     public int Count() {
         var count = 0;
-        foreach (var shGrid in allAreas) {
-            count += shGrid.Count;
+        foreach (var area in allAreas) {
+            count += area.Count;
         }
         return count;
     }
@@ -50,8 +50,8 @@ public static class ResultManager {
         blackArea = new ChessArea(true);
         whiteArea = new ChessArea(false);
 
-        var whiteDieGrid = new HashSet<ChessGrid>();
-        var blackDieGrid = new HashSet<ChessGrid>();
+        var whiteAliveGrid = new HashSet<ChessGrid>();
+        var blackAliveGrid = new HashSet<ChessGrid>();
         foreach (Face mgrFace in mgr.faces) {
             foreach (ChessGrid mgrGrid in mgrFace.grids.Values) {
 
@@ -74,23 +74,23 @@ public static class ResultManager {
                     }
                 }
 
-                if (blackDieGrid.Contains(mgrGrid) == false) {
+                if (blackAliveGrid.Contains(mgrGrid) == false) {
                     if (mgrGrid.State == GridState.Black) {
                         // The set is filled with groups that IsAlive accepts, that is groups with
-                        // at least two real eyes, despite the set's name.
+                        // at least two real eyes.
                         if (IsAlive(mgr, mgrGrid, out var connectedBlack)) {
                             foreach (var chessGrid in connectedBlack) {
-                                blackDieGrid.Add(chessGrid);
+                                blackAliveGrid.Add(chessGrid);
                             }
                         }
                     }
                 }
 
-                if (whiteDieGrid.Contains(mgrGrid) == false) {
+                if (whiteAliveGrid.Contains(mgrGrid) == false) {
                     if (mgrGrid.State == GridState.White) {
                         if (IsAlive(mgr, mgrGrid, out var connectedWhite)) {
                             foreach (var grid in connectedWhite) {
-                                whiteDieGrid.Add(grid);
+                                whiteAliveGrid.Add(grid);
                             }
                         }
                     }
@@ -101,14 +101,14 @@ public static class ResultManager {
         // Living stones inside the other colour's area come off that colour's score: white's off
         // black's here, black's off white's in the next loop.
         var allBlackDie = new HashSet<ChessGrid>();
-        foreach (var chessGrid in whiteDieGrid) {
+        foreach (var chessGrid in whiteAliveGrid) {
             if (blackArea.Contains(chessGrid)) {
                 allBlackDie.Add(chessGrid);
             }
         }
 
         var allWhiteDie = new HashSet<ChessGrid>();
-        foreach (var chessGrid in blackDieGrid) {
+        foreach (var chessGrid in blackAliveGrid) {
             if (whiteArea.Contains(chessGrid)) {
                 allWhiteDie.Add(chessGrid);
             }
@@ -122,7 +122,7 @@ public static class ResultManager {
         foreach (Face mgrFace in mgr.faces) {
             foreach (ChessGrid mgrGrid in mgrFace.grids.Values) {
                 if (mgrGrid.State == GridState.White) {
-                    if (whiteDieGrid.Contains(mgrGrid) == false) {
+                    if (whiteAliveGrid.Contains(mgrGrid) == false) {
                         if (blackArea.Contains(mgrGrid)) {
                             allWhiteAreaDie.Add(mgrGrid);
                         }
@@ -130,7 +130,7 @@ public static class ResultManager {
                 }
 
                 if (mgrGrid.State == GridState.Black) {
-                    if (blackDieGrid.Contains(mgrGrid) == false) {
+                    if (blackAliveGrid.Contains(mgrGrid) == false) {
                         if (whiteArea.Contains(mgrGrid)) {
                             allBlackAreaDie.Add(mgrGrid);
                         }
@@ -175,7 +175,7 @@ public static class ResultManager {
 
         // Cap is half the cube, segment squared times 6 over 2; reaching it means the region is not
         // enclosed. With segment 5 the cap is 75.
-        var maxOfFace = (int) (modelMgr.segment * modelMgr.segment * 6 / 2);
+        var maxArea = modelMgr.segment * modelMgr.segment * 6 / 2;
         
         var stack = new Stack<ChessGrid>();
         var connectedGrid = new HashSet<ChessGrid>();
@@ -184,7 +184,7 @@ public static class ResultManager {
 
         // Stops as soon as the cap is hit, so a large open region returns false without a full
         // walk.
-        while (stack.Count > 0 && connectedGrid.Count < maxOfFace) {
+        while (stack.Count > 0 && connectedGrid.Count < maxArea) {
             var pop = stack.Pop();
             var neighbors = modelMgr.GetNeighbors(pop);
             foreach (var neighbor in neighbors) {
@@ -197,7 +197,7 @@ public static class ResultManager {
             }
         }
 
-        if (connectedGrid.Count >= maxOfFace) {
+        if (connectedGrid.Count >= maxArea) {
             connected = null;
             return false;
         }
