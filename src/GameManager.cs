@@ -298,7 +298,7 @@ public class GameManager : MonoBehaviourPunCallbacks
         if (g.chessPiece.state != GridState.Null)
             return;
         GridState currentState = localPlayerBlack ? GridState.Black : GridState.White;
-        GridState oppstate = localPlayerBlack ? GridState.White : GridState.Black;
+        GridState opponentState = localPlayerBlack ? GridState.White : GridState.Black;
         List<ChessGridChange> gridChanges = new List<ChessGridChange>();
         //放置棋子
         gridChanges.Add(new ChessGridChange(g,currentState));
@@ -310,19 +310,19 @@ public class GameManager : MonoBehaviourPunCallbacks
         {
             foreach (var grid in face.grids.Values)
             {
-                if (grid.State == oppstate)
+                if (grid.State == opponentState)
                 {
-                    ResultManager.GetQi(modelMgr, grid, new HashSet<ChessGrid>(), new HashSet<ChessGrid>(), out int res);
-                    if (res == 0)
+                    ResultManager.GetQi(modelMgr, grid, new HashSet<ChessGrid>(), new HashSet<ChessGrid>(), out int opponentQi);
+                    if (opponentQi == 0)
                     {
                         removedChess.Add(grid);
                     }
                 }
             }
         }
-        foreach (var g2 in removedChess)
+        foreach (var captured in removedChess)
         {
-            gridChanges.Add(new ChessGridChange(g2, GridState.Null));
+            gridChanges.Add(new ChessGridChange(captured, GridState.Null));
         }
         //禁止同形
         if (removedChess.Count == 1 && lastStepInfo.removedChess.Count == 1 && removedChess[0] == lastStepInfo.currentGrid)
@@ -333,8 +333,8 @@ public class GameManager : MonoBehaviourPunCallbacks
             return;
         }
         //自杀
-        ResultManager.GetQi(modelMgr, g, new HashSet<ChessGrid>(), new HashSet<ChessGrid>(), out int res2);
-        if(res2 == 0)
+        ResultManager.GetQi(modelMgr, g, new HashSet<ChessGrid>(), new HashSet<ChessGrid>(), out int qi);
+        if(qi == 0)
         {
             foreach (var v in gridChanges)
                 v.UnDo();
