@@ -40,17 +40,17 @@ public class GameUI : MonoBehaviour
         for (int i = 0; i < btn_rotate.Length; i++) {
             // The index is copied so that each listener captures its own button id instead of the
             // final loop value.
-            var i2 = i;
-            EventTrigger.Entry v = new EventTrigger.Entry();
+            var id = i;
+            EventTrigger.Entry down = new EventTrigger.Entry();
             // PointerDown and PointerUp are paired, so rotation lasts exactly as long as a button
             // is held down.
-            v.eventID = EventTriggerType.PointerDown;
-            v.callback.AddListener(e => OnDown(i2));
-            btn_rotate[i2].triggers.Add(v);
-            EventTrigger.Entry v2 = new EventTrigger.Entry();
-            v2.eventID = EventTriggerType.PointerUp;
-            v2.callback.AddListener(e => OnUp(i2));
-            btn_rotate[i2].triggers.Add(v2);
+            down.eventID = EventTriggerType.PointerDown;
+            down.callback.AddListener(e => OnDown(id));
+            btn_rotate[id].triggers.Add(down);
+            EventTrigger.Entry up = new EventTrigger.Entry();
+            up.eventID = EventTriggerType.PointerUp;
+            up.callback.AddListener(e => OnUp(id));
+            btn_rotate[id].triggers.Add(up);
         }
         panel_win.GetComponentInChildren<Button>().onClick.AddListener(() =>
         {
