@@ -368,9 +368,9 @@ public class ModelMgr : MonoBehaviourPun
     public static bool LineLineIntersection(out Vector3 intersection, Vector3 p1, Vector3 v1, Vector3 p2, Vector3 v2)
     {
         intersection = Vector3.zero;
-        if (Vector3.Cross(v1, v2).sqrMagnitude == 0) return false;
         Vector3 delta = p2 - p1;
         Vector3 translateV1Normal = Vector3.Cross(v1, v2);
+        if (translateV1Normal.sqrMagnitude == 0) return false;
         Vector3 translateV2Normal = Vector3.Cross(delta, v2);
         // Distance along the common normal; the lines count as meeting only when this is within
         // ±0.01, so the tolerance depends on scene scale.
